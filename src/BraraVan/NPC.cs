@@ -128,6 +128,7 @@ namespace BraraVan
             if (lines.Length == 0) return;
             startDialog = new DialogNode();
             startDialog.text = lines[0].Replace("|", "\n");
+            DialogGetChoices(startDialog, lines, 0, 0);
             DialogGetLines(startDialog, lines, 0, 0);
         }
 

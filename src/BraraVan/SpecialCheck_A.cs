@@ -27,7 +27,7 @@ namespace BraraVan
                 if(t.Contains(checkText))
                 {
                     int i = t.IndexOf(checkText) + checkText.Length;
-                    var temp = t.Substring(i).Split(String.spaceSplitter);
+                    var temp = t.Substring(i).TrimStart().Split(String.spaceSplitter);
                     if (temp.Length > 0)
                     {
                         t = temp[0];
