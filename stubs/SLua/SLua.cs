@@ -57,6 +57,14 @@ namespace SLua
         public static Func<string, byte[]> loaderDelegate;
         internal Script script = new Script();
 
+        static LuaState()
+        {
+            // MoonSharp takes the UnityEngine stand-ins for Unity and would load scripts from Unity's
+            // Resources; marking its platform detection as done keeps it a plain .NET program.
+            typeof(Script).Assembly.GetType("MoonSharp.Interpreter.Platforms.PlatformAutoDetector")
+                .GetField("m_AutoDetectionsDone", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
+        }
+
         public LuaState()
         {
             script.Options.ScriptLoader = new Loader();

@@ -223,6 +223,8 @@ namespace UnityEngine
     {
         internal readonly List<Transform> children = new List<Transform>();
         public Transform parent { get; private set; }
+        public int childCount => children.Count;
+        public Transform GetChild(int index) => children[index];
         [field: SerializeField] public Vector3 localPosition { get; set; }
         [field: SerializeField] public Quaternion localRotation { get; set; } = Quaternion.identity;
         [field: SerializeField] public Vector3 localScale { get; set; } = Vector3.one;
