@@ -193,6 +193,17 @@ public class ComputerTests
     }
 
     [Fact]
+    public void DraggingInThePlayersViewPitchesTheComputerCameraUpTo45Degrees()
+    {
+        using (var s = new Scene(""))
+        {
+            s.StartStop();
+            s.Do("pitch 1000", "wait 120");
+            Assert.Equal(315f, s.host.camPlayer.transform.rotation.eulerAngles.x, 0);
+        }
+    }
+
+    [Fact]
     public void Button3DLightsOnlyWhenAimedAtAndFiresOnceWhilePushedIn()
     {
         using (var s = new Scene(""))
