@@ -20,9 +20,11 @@ namespace UnityEngine
         /// <summary>The whole screen unless set.</summary>
         public Rect pixelRect { get => rect ?? new Rect(0f, 0f, Screen.width, Screen.height); set => rect = value; }
 
+        private float TanHalfFov => MathF.Tan(fieldOfView * Mathf.Deg2Rad * 0.5f);
+
         public Ray ViewportPointToRay(Vector3 p)
         {
-            float tan = MathF.Tan(fieldOfView * Mathf.Deg2Rad * 0.5f), aspect = pixelRect.width / pixelRect.height;
+            float tan = TanHalfFov, aspect = pixelRect.width / pixelRect.height;
             return new Ray(transform.position, transform.rotation * new Vector3((p.x * 2f - 1f) * tan * aspect, (p.y * 2f - 1f) * tan, 1f));
         }
 
@@ -35,7 +37,7 @@ namespace UnityEngine
         public Vector3 WorldToScreenPoint(Vector3 p)
         {
             var local = Quaternion.Inverse(transform.rotation) * (p - transform.position);
-            float tan = MathF.Tan(fieldOfView * Mathf.Deg2Rad * 0.5f);
+            float tan = TanHalfFov;
             var r = pixelRect;
             return new Vector3(r.x + (local.x / (local.z * tan * r.width / r.height) + 1f) * 0.5f * r.width,
                 r.y + (local.y / (local.z * tan) + 1f) * 0.5f * r.height, local.z);
