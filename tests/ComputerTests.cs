@@ -74,6 +74,8 @@ public class ComputerTests
             Assert.Equal("1 2", s.Output);
             s.Do("look pause", "click", "press up", "release up", "wait 20", "look pause", "click", "wait 4");
             Assert.Equal("1 2", s.Output);
+            s.Do("wait 20", "look pause", "click", "press space", "wait 20", "look pause", "click", "release space", "wait 4", "press up", "wait 4");
+            Assert.Equal("3 4", s.Output);
         }
     }
 
@@ -130,11 +132,12 @@ public class ComputerTests
 
             s.StartStop();
             s.StartStop();
-            s.Script = "";
+            s.Script = "settext(getcol()) setcol(2, 1, 1, 1)";
             s.StartStop();
+            Assert.Equal("0", s.Output);
             Assert.Null(s.Raxel(1, 1, 1).GetComponent<BoxCollider>());
             s.Do("wait 780");
-            Assert.Equal(1, s.host.computer.GetColor(1, 1, 1));
+            Assert.Equal(2, s.host.computer.GetColor(1, 1, 1));
         }
     }
 
@@ -143,7 +146,9 @@ public class ComputerTests
     {
         using (var s = new Scene("", debug: true))
         {
+            s.host.compile.onClick.Invoke();
             Program.Set(s.host.computer, "dataName", "MyComputer");
+            Directory.Delete(s.Computers, true);
             s.StartStop();
             s.Compile("settext('a')");
             Assert.Equal("a", s.Output);
@@ -161,6 +166,8 @@ public class ComputerTests
             Assert.Equal("settext('saved')", s.host.codeWindow.text);
             s.host.main.WriteScript("sub/name", "x");
             Assert.Empty(Directory.GetDirectories(s.Computers));
+            s.StartStop();
+            Assert.False(s.host.computer.running);
         }
     }
 

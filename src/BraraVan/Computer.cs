@@ -262,8 +262,9 @@ namespace BraraVan
 			// kill shutdown activity
 			if(Timing.KillCoroutines(coroutine) > 0)
 			{
-				// A pending delayed clear was cancelled, so the colliders it would have removed
-				// are removed here.
+				// A pending delayed clear was cancelled, so the clear and the collider removal it
+				// would have done are done here.
+				ClearScreen();
 				foreach(var raxel in raxels)
 					Object.Destroy(raxel.go.GetComponent<BoxCollider>());
 			}

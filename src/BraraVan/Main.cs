@@ -92,11 +92,12 @@ namespace BraraVan
                 int len = (int)s.Length;
                 var buf = new byte[len];
                 s.Read(buf, 0, len);
+                s.Close();
                 return buf;
             };
             lua = new LuaSvr();
             // This first state only lets OnButtonCompile pass its inited check before a computer
-            // has booted; AddLua replaces it on every boot.
+            // has booted, where it then stops; AddLua replaces it on every boot.
             lua.init(null, () => { });
             errorStyle = new GUIStyle(guiSkin.GetStyle("error"));
         }
@@ -115,8 +116,9 @@ namespace BraraVan
                     {
                         if (keysUp[k])
                         {
+                            // Only a press that was counted is taken off the count.
+                            if (keysPressed[k]) numKeysPressed--;
                             keysPressed[k] = keysUp[k] = false;
-                            numKeysPressed--;
                         }
                     }
                 }
@@ -340,7 +342,7 @@ namespace BraraVan
         [DoNotToLua]
         public void OnButtonCompile()
         {
-            if (lua == null || lua.inited == false) return;
+            if (lua == null || lua.inited == false || curComputer == null) return;
             // The old update function is cleared first, so a script without update() leaves the
             // computer with no loop instead of running the previous one.
             lua.luaState["update"] = null;
@@ -455,6 +457,7 @@ namespace BraraVan
         [DoNotToLua]
         public StreamReader GetScriptTextFile(string filename)
         {
+            if (Directory.Exists(mainpath) == false) { return null; }
             string[] filePaths = Directory.GetFiles(mainpath);
             foreach(var path in filePaths)
             {
