@@ -1,4 +1,6 @@
+using BraraVan.Base;
 using SLua;
+using System.Collections.Generic;
 using UnityEngine;
 using TMPro;
 using MovementEffects;
@@ -32,8 +34,8 @@ namespace BraraVan
 		private bool booting;
 		private bool shuttingdown;
 
-		private System.Collections.Generic.List<Raxel> raxels;
-		private System.Collections.Generic.Dictionary<BraraVan.Base.Position3, Raxel> raxelsByPos;
+		private List<Raxel> raxels;
+		private Dictionary<Position3, Raxel> raxelsByPos;
 		private bool hasUpdateFunction;
 
 		private bool shutdownlater;
@@ -69,7 +71,7 @@ namespace BraraVan
 		}
 
 		[DoNotToLua]
-		private System.Collections.Generic.IEnumerator<float> UpdateCR()
+		private IEnumerator<float> UpdateCR()
 		{
 			while(true)
 			{
@@ -180,7 +182,7 @@ namespace BraraVan
 			int c = (int)Mathf.Repeat(Mathf.Round(z) - 1f, resolution);
 			// The colour index wraps into the palette too, so -1 selects the last colour.
 			col = (int)Mathf.Repeat(col, Main.Inst.colors.Length);
-			raxelsByPos[new BraraVan.Base.Position3(a, b, c)].SetColor(col);
+			raxelsByPos[new Position3(a, b, c)].SetColor(col);
 		}
 
 		// lua
@@ -189,7 +191,7 @@ namespace BraraVan
 			int a = (int)Mathf.Repeat(Mathf.Round(x) - 1f, resolution);
 			int b = (int)Mathf.Repeat(Mathf.Round(y) - 1f, resolution);
 			int c = (int)Mathf.Repeat(Mathf.Round(z) - 1f, resolution);
-			return raxelsByPos[new BraraVan.Base.Position3(a, b, c)].color;
+			return raxelsByPos[new Position3(a, b, c)].color;
 		}
 
 		// lua
@@ -225,12 +227,12 @@ namespace BraraVan
 		private void GenerateRaxels()
 		{
 			int total = resolution * resolution * resolution;
-			raxels = new System.Collections.Generic.List<Raxel>(total);
-			raxelsByPos = new System.Collections.Generic.Dictionary<BraraVan.Base.Position3, Raxel>(total);
+			raxels = new List<Raxel>(total);
+			raxelsByPos = new Dictionary<Position3, Raxel>(total);
 
 			// center raxels
 			if(raxelsParent.parent == transform)
-				raxelsParent.transform.localPosition = Vector3.one * (resolution * -0.5f + 0.5f);
+				raxelsParent.localPosition = Vector3.one * (resolution * -0.5f + 0.5f);
 
 			for(int k = 0; k < resolution; ++k)
 			{
@@ -240,7 +242,7 @@ namespace BraraVan
 					// k).
 					for(int i = 0; i < resolution; ++i)
 					{
-						var pos = new BraraVan.Base.Position3(i, j, k);
+						var pos = new Position3(i, j, k);
 						var go = Object.Instantiate(Main.Inst.RaxelPrefab, raxelsParent, false);
 						go.name = Main.Inst.RaxelPrefab.name + " " + pos;
 						go.transform.localPosition = pos.ToVector();
