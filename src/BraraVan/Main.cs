@@ -305,11 +305,11 @@ namespace BraraVan
         private void GetCodeText(out string text)
         {
             var str = new StringBuilder();
-            int charaterCount = codeWindow.textComponent.textInfo.characterCount;
+            int characterCount = codeWindow.textComponent.textInfo.characterCount;
             var charInfo = codeWindow.textComponent.textInfo.characterInfo;
             // The last character is dropped from the copy. The text comes from the laid-out TMP
             // text info, so the input field must have had a mesh update first.
-            for (int i = 0; i < charaterCount - 1; i++)
+            for (int i = 0; i < characterCount - 1; i++)
             {
                 str.Append(charInfo[i].character);
             }
@@ -430,8 +430,7 @@ namespace BraraVan
             int cols = palette.width;
             colors = new Color32[cols + 1];
             colors[0] = new Color32(0, 0, 0, 0);
-            int i;
-            for(i = 0; i < cols; i++)
+            for(int i = 0; i < cols; i++)
             {
                 colors[i + 1] = palette.GetPixel(i, 0);
             }
@@ -557,9 +556,9 @@ namespace BraraVan
         {
             error = string.Empty;
             luaUpdate = null;
-            // Stored before curComputer is cleared, since the current computer is the key.
             lua.luaState.Dispose();
             Timing.KillCoroutines("computerupdate");
+            // Stored before curComputer is cleared, since the current computer is the key.
             windowX[curComputer] = camPlayer.pixelRect.xMin;
             LeanTween.value(camPlayer.pixelRect.xMin, 1, 0.5f).setOnUpdate((float x) =>
             {

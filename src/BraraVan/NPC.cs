@@ -174,7 +174,7 @@ namespace BraraVan
                 if (tab == tabLength)
                 {
                     DialogNode tempDialog = new DialogNode();
-                    tempDialog.text = trim.Replace("|", "\n"); ;
+                    tempDialog.text = trim.Replace("|", "\n");
                     DialogGetChoices(tempDialog, content, line, tab);
                     dn.next = tempDialog;
                     dn = tempDialog;
